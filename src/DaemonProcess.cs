@@ -148,8 +148,7 @@ namespace RalreNex.Daemon.Controller
             {
                 argumentsList.Add("-ignore-node-status-handshake");
             }
-            startInfo.arguments = string.Join(
-                " ", argumentsList.ConvertAll(QuoteArgument).ToArray());
+            startInfo.arguments = string.Join(" ", argumentsList.ConvertAll(QuoteArgument));
             startInfo.createNoWindow = true;
             startInfo.workingDirectory = daemon.directory;
             // Both streams are redirected so OnStandardOutput and OnStandardError can receive

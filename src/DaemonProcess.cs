@@ -29,8 +29,7 @@ namespace RalreNex.Daemon.Controller
                 Destroy();
             }
             process = UserScopedProcess.Create();
-            var startInfo = CreateStartInfo();
-            process.Start(startInfo);
+            process.Start(CreateStartInfo());
             // Exit watching is switched on only after the process is running.
             process.EnableWatchForExit();
         }
